@@ -108,6 +108,15 @@ public sealed class TrackingApplicationTests
     }
 
     [Fact]
+    public void ABatchThatFallsDueIsWrittenWhenTheNextChangeArrives()
+    {
+        Change([new(1), new(2)], [], []);
+        Thread.Sleep(10_050);
+        Change([new(3)], [], []);
+        Assert.Equal("Walls 2", Meta("REVIT_ELEMENT_CREATED", "category", "count"));
+    }
+
+    [Fact]
     public void EachEventIsOneCamelCaseFileNamedAfterItsIdEvenAfterTheInboxWasRemoved()
     {
         Directory.Delete(Inbox, true);

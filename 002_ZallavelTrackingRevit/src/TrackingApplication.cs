@@ -39,7 +39,7 @@ public sealed class TrackingApplication:IExternalApplication{
  /// two Add calls (Walls=3, Doors=2) instead of five. If the document or an element can't be read,
  /// the ids still count under "Uncategorized".
  /// </summary>
- void Count(DocumentChangedEventArgs args,ICollection<Autodesk.Revit.DB.ElementId>ids,string type,long at){if(ids==null||ids.Count==0)return;Autodesk.Revit.DB.Document? doc=null;try{doc=args.GetDocument();}catch{}var byCat=new Dictionary<string,int>();foreach(var id in ids){string cat="Uncategorized";if(doc!=null){try{cat=doc.GetElement(id)?.Category?.Name??cat;}catch{}}byCat[cat]=byCat.TryGetValue(cat,out var n)?n+1:1;}foreach(var kv in byCat)_elements.Add(type,kv.Key,kv.Value,at);}
+ void Count(DocumentChangedEventArgs args,ICollection<Autodesk.Revit.DB.ElementId>ids,string type,long at){if(ids==null||ids.Count==0)return;Autodesk.Revit.DB.Document? doc=null;try{doc=args.GetDocument();}catch{}var byCat=new Dictionary<string,int>();foreach(var id in ids){string cat="Uncategorized";if(doc!=null){try{cat=doc.GetElement(id)?.Category?.Name??cat;}catch{}}byCat[cat]=byCat.TryGetValue(cat,out var n)?n+1:1;}foreach(var kv in byCat)foreach(var ev in _elements.Add(type,kv.Key,kv.Value,at))Write(ev);}
  static readonly JsonSerializerOptions JsonOptions=new(){PropertyNamingPolicy=JsonNamingPolicy.CamelCase,WriteIndented=false};
  /// <summary>
  /// The file name comes from the event's ClientEventId, one file per event. The folder is created
