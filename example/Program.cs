@@ -17,7 +17,7 @@ Console.WriteLine($"OnStartup: {application.OnStartup(ui)}");
 var project = new Document { Title = "Tower", PathName = "/projects/Tower.rvt" };
 foreach (var (id, category) in new[] { (1, "Walls"), (2, "Walls"), (3, "Doors") }) project.Elements[new(id)] = new Element { Category = new() { Name = category } };
 revit.DocumentOpened?.Invoke(revit, new() { Document = project });
-project.Elements[new(4)] = project.Elements[new(1)];
+project.Elements[new(4)] = new Element { Category = project.Elements[new(1)].Category };
 project.Elements.Remove(new(3));
 revit.DocumentChanged?.Invoke(revit, new DocumentChangedEventArgs(project, [new(4)], [new(1), new(2)], [new(3)]));
 ui.ViewActivated?.Invoke(ui, new ViewActivatedEventArgs { CurrentActiveView = new View { Name = "Level 1", ViewType = ViewType.FloorPlan } });
